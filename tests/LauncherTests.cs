@@ -1,26 +1,69 @@
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace LorneRex {
 	public class LauncherTests {
 		static readonly string Folder = System.AppDomain.CurrentDomain.BaseDirectory;
 
-		static Process Launch(params string[] args) {
+		// Runs Launcher.exe as a browser would; its output and Model's, which shares it, go to output.
+		static Process Launch(StringBuilder output, params string[] args) {
 			var info = new ProcessStartInfo("mono", "\"" + Path.Combine(Folder, "Launcher.exe") + "\" " + string.Join(" ", args)) {
 				UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-			return Process.Start(info);
+			var p = new Process { StartInfo = info };
+			DataReceivedEventHandler add = (s, e) => { lock(output) output.AppendLine(e.Data); };
+			p.OutputDataReceived += add;
+			p.ErrorDataReceived += add;
+			p.Start();
+			p.BeginOutputReadLine();
+			p.BeginErrorReadLine();
+			return p;
+		}
+
+		static string Text(StringBuilder output) { lock(output) return output.ToString(); }
+
+		static void EndModels() {
+			foreach(var id in Launcher.GetProcess("Model").Select(m => m.Id).ToList()) {
+				Process.GetProcessById(id).Kill();
+				while(Process.GetProcesses().Any(m => m.Id == id)) Thread.Sleep(100);
+			}
 		}
 
 		[Fact]
 		public void BadInputGetsAMessage() {
 			foreach(var args in new[] { new string[0], new[] { "raldevan://nowhere/x" }, new[] { "raldevan://raldevan_launcher/bogus" } }) {
-				var p = Launch(args);
+				var output = new StringBuilder();
+				var p = Launch(output, args);
 				Assert.False(p.WaitForExit(4000)); // waits at its message box
 				p.Kill();
-				Assert.DoesNotContain("Starting Process", p.StandardOutput.ReadToEnd());
-				Assert.DoesNotContain("Exception", p.StandardError.ReadToEnd());
+				Assert.DoesNotContain("Starting Process", Text(output));
+				Assert.DoesNotContain("Exception", Text(output));
 			}
+		}
+
+		[Fact]
+		public void StartPassesUserAndFirmToModel() {
+			var output = new StringBuilder();
+			Assert.True(Launch(output, "raldevan://raldevan_launcher/startmodel/alice/acme").WaitForExit(10000));
+			var model = Launcher.GetProcess("Model").Single();
+			Assert.Equal("-user=alice\0-firm=acme\0", File.ReadAllText("/proc/" + model.Id + "/cmdline").Split(new[] { '\0' }, 2)[1]);
+			EndModels();
+		}
+
+		[Fact]
+		public void FocusReachesOnlyRunningModels() {
+			var output = new StringBuilder();
+			Launch(output, "elraliamodel://elraliamodel_launcher/startveo").WaitForExit(10000);
+			Launch(output, "raldevan://raldevan_launcher/focusmodel").WaitForExit(10000);
+			EndModels();
+			Assert.Contains("IsIconic", Text(output));
+			Assert.Contains("SetForegroundWindow", Text(output));
+			output.Clear();
+			Assert.True(Launch(output, "raldevan://raldevan_launcher/focusveo").WaitForExit(10000));
+			Assert.DoesNotContain("IsIconic", Text(output));
 		}
 	}
 }
