@@ -134,7 +134,7 @@ namespace LorneRex {
 		public static IEnumerable<Process> GetProcess(string appName)
 		{
             // Retrieve all processes with equivalent names
-            return Process.GetProcesses().Where(p => p.ProcessName == appName);
+            return Process.GetProcessesByName(appName);
 		}
 
 		public static bool StartProcess(string appFilename) {
