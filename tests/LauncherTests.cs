@@ -13,6 +13,7 @@ namespace LorneRex {
 		static Process Launch(StringBuilder output, params string[] args) {
 			var info = new ProcessStartInfo("mono", "\"" + Path.Combine(Folder, "Launcher.exe") + "\" " + string.Join(" ", args)) {
 				UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+			info.EnvironmentVariables["MONO_BROWSER_ENGINE"] = "webkit";
 			var p = new Process { StartInfo = info };
 			DataReceivedEventHandler add = (s, e) => { lock(output) output.AppendLine(e.Data); };
 			p.OutputDataReceived += add;
@@ -26,7 +27,7 @@ namespace LorneRex {
 		static string Text(StringBuilder output) { lock(output) return output.ToString(); }
 
 		static void EndModels() {
-			foreach(var id in Launcher.GetProcess("Model").Select(m => m.Id).ToList()) {
+			foreach(var id in Process.GetProcessesByName("Model").Select(m => m.Id).ToList()) {
 				Process.GetProcessById(id).Kill();
 				while(Process.GetProcesses().Any(m => m.Id == id)) Thread.Sleep(100);
 			}
@@ -39,6 +40,7 @@ namespace LorneRex {
 				var p = Launch(output, args);
 				Assert.False(p.WaitForExit(4000)); // waits at its message box
 				p.Kill();
+				p.WaitForExit();
 				Assert.DoesNotContain("Starting Process", Text(output));
 				Assert.DoesNotContain("Exception", Text(output));
 			}
@@ -48,8 +50,8 @@ namespace LorneRex {
 		public void StartPassesUserAndFirmToModel() {
 			var output = new StringBuilder();
 			Assert.True(Launch(output, "raldevan://raldevan_launcher/startmodel/alice/acme").WaitForExit(10000));
-			var model = Launcher.GetProcess("Model").Single();
-			Assert.Equal("-user=alice\0-firm=acme\0", File.ReadAllText("/proc/" + model.Id + "/cmdline").Split(new[] { '\0' }, 2)[1]);
+			var model = Process.GetProcessesByName("Model").Single();
+			Assert.EndsWith("Model.exe\0-user=alice\0-firm=acme\0", File.ReadAllText("/proc/" + model.Id + "/cmdline"));
 			EndModels();
 		}
 
@@ -64,6 +66,39 @@ namespace LorneRex {
 			output.Clear();
 			Assert.True(Launch(output, "raldevan://raldevan_launcher/focusveo").WaitForExit(10000));
 			Assert.DoesNotContain("IsIconic", Text(output));
+		}
+
+		[Fact]
+		public void LinkStartsModelAndReachesIt() {
+			var output = new StringBuilder();
+			Assert.True(Launch(output, "raldevan://raldevan_link/open/42").WaitForExit(90000));
+			EndModels();
+			Assert.Contains("GET /raldevan_link/open/42 ", Text(output));
+		}
+
+		[Fact]
+		public void LinkWithUserFirmAndItem() {
+			var output = new StringBuilder();
+			Assert.True(Launch(output, "raldevan://raldevan_link/bob/firm/9").WaitForExit(90000));
+			var model = Process.GetProcessesByName("Model").Single();
+			Assert.EndsWith("Model.exe\0-user=bob\0-firm=firm\0", File.ReadAllText("/proc/" + model.Id + "/cmdline"));
+			Assert.Contains("GET /raldevan_link/9 ", Text(output));
+			Assert.True(Launch(output, "elraliamodel://model_link/alice/acme/7").WaitForExit(90000));
+			Assert.Equal(model.Id, Process.GetProcessesByName("Model").Single().Id);
+			EndModels();
+			Assert.Contains("GET /model_link/7 ", Text(output));
+		}
+
+		[Fact]
+		public void SendWebRequestAnswersWhetherModelListens() {
+			Launch(new StringBuilder(), "raldevan://raldevan_link/open/1").WaitForExit(90000);
+			var output = new StringWriter();
+			System.Console.SetOut(output);
+			System.Console.SetIn(new StringReader("\n\n"));
+			Assert.True(Launcher.SendWebRequest("http://localhost:8084/raldevan_link/open/2", ""));
+			EndModels();
+			Assert.False(Launcher.SendWebRequest("http://localhost:8084/raldevan_link/open/3", ""));
+			Assert.Contains("A WebException has occured", output.ToString());
 		}
 	}
 }
