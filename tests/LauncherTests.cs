@@ -33,6 +33,13 @@ namespace LorneRex {
 			}
 		}
 
+		// The one running Model, after checking the switches it was started with.
+		static Process ModelStartedWith(string switches) {
+			var model = Process.GetProcessesByName("Model").Single();
+			Assert.EndsWith("Model.exe\0" + switches, File.ReadAllText("/proc/" + model.Id + "/cmdline"));
+			return model;
+		}
+
 		[Fact]
 		public void BadInputGetsAMessage() {
 			foreach(var args in new[] { new string[0], new[] { "raldevan://nowhere/x" }, new[] { "raldevan://raldevan_launcher/bogus" } }) {
@@ -50,8 +57,7 @@ namespace LorneRex {
 		public void StartPassesUserAndFirmToModel() {
 			var output = new StringBuilder();
 			Assert.True(Launch(output, "raldevan://raldevan_launcher/startmodel/alice/acme").WaitForExit(10000));
-			var model = Process.GetProcessesByName("Model").Single();
-			Assert.EndsWith("Model.exe\0-user=alice\0-firm=acme\0", File.ReadAllText("/proc/" + model.Id + "/cmdline"));
+			ModelStartedWith("-user=alice\0-firm=acme\0");
 			EndModels();
 		}
 
@@ -80,8 +86,7 @@ namespace LorneRex {
 		public void LinkWithUserFirmAndItem() {
 			var output = new StringBuilder();
 			Assert.True(Launch(output, "raldevan://raldevan_link/bob/firm/9").WaitForExit(90000));
-			var model = Process.GetProcessesByName("Model").Single();
-			Assert.EndsWith("Model.exe\0-user=bob\0-firm=firm\0", File.ReadAllText("/proc/" + model.Id + "/cmdline"));
+			var model = ModelStartedWith("-user=bob\0-firm=firm\0");
 			Assert.Contains("GET /raldevan_link/9 ", Text(output));
 			Assert.True(Launch(output, "elraliamodel://model_link/alice/acme/7").WaitForExit(90000));
 			Assert.Equal(model.Id, Process.GetProcessesByName("Model").Single().Id);
