@@ -163,7 +163,6 @@ namespace LorneRex {
 				Console.WriteLine("Sending Raldevan Web Command via WebClient: " + baseurl);
 				var wclient = new WebClient();
 				Console.WriteLine(wclient.DownloadString(baseurl));
-                Console.ReadLine();
 
                 Console.WriteLine("Sending Raldevan Web Command via WebRequest: " + baseurl);
 				WebRequest request = WebRequest.Create(baseurl);
@@ -188,9 +187,9 @@ namespace LorneRex {
 
 		private static bool CheckLocalTcpSocket(int port) {
 			try {
-				TcpClient tcpClient = new TcpClient();
-				tcpClient.Connect(IPAddress.Parse("127.0.0.1"), port);
-				tcpClient.Close();
+				using (TcpClient tcpClient = new TcpClient()) {
+					tcpClient.Connect(IPAddress.Parse("127.0.0.1"), port);
+				}
 				return true;
 			} catch (Exception) {
 			   return false;
