@@ -99,7 +99,6 @@ namespace LorneRex {
 			Launch(new StringBuilder(), "raldevan://raldevan_link/open/1").WaitForExit(90000);
 			var output = new StringWriter();
 			System.Console.SetOut(output);
-			System.Console.SetIn(new StringReader("\n\n"));
 			Assert.True(Launcher.SendWebRequest("http://localhost:8084/raldevan_link/open/2", ""));
 			EndModels();
 			Assert.False(Launcher.SendWebRequest("http://localhost:8084/raldevan_link/open/3", ""));
