@@ -120,8 +120,7 @@ namespace LorneRex {
 		}
 
 		public static void SwitchToProcess(string appName) {
-			var allProcesses = GetProcess(appName);
-			foreach(Process p in allProcesses.ToList()) {
+			foreach(Process p in GetProcess(appName)) {
 				IntPtr h = p.MainWindowHandle;
 		
 				if(IsIconic(h))
