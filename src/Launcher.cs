@@ -169,8 +169,8 @@ namespace LorneRex {
 				WebResponse response = request.GetResponse();
 				Console.WriteLine(((HttpWebResponse)response).StatusDescription);
 
-				using (StreamReader stream = new StreamReader(response.GetResponseStream()))
-				Console.WriteLine(stream.ReadToEnd());
+				using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+				Console.WriteLine(reader.ReadToEnd());
 
 				response.Close();
 				return true;
